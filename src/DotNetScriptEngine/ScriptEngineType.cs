@@ -1,0 +1,9 @@
+namespace Intel.DotNetScriptEngine
+{
+	public enum ScriptEngineType
+	{
+		None,		// none specified
+		VBScript,	// visual basic script
+		JScript		// jscript
+	}
+}
