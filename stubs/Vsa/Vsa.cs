@@ -134,7 +134,7 @@ namespace Microsoft.Vsa
 		protected IEnumerable<VsaItem> ItemsOf(VsaItemType type) => _items.Where(i => i.ItemType == type);
 
 		// The runtime's assemblies and, under a program, the program's own
-		protected static string[] PlatformAssemblies => ((string)AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES")).Split(Path.PathSeparator);
+		protected static readonly string[] PlatformAssemblies = ((string)AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES")).Split(Path.PathSeparator);
 
 		// The reference items' files: a full path as it is, a bare name found among
 		// PlatformAssemblies; one this platform lacks is left out
