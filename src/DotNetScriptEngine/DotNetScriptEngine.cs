@@ -177,7 +177,7 @@ namespace Intel.DotNetScriptEngine
 			if (et == ScriptEngineType.JScript) 
 			 /* we should create print function to help script  */
 			{
-				_engine.SetOption("print", (object) true );
+				_engine.SetOption("print", true);
 			}
 		}
 
